@@ -68,9 +68,12 @@ namespace NORBETRA.Portation
         public string Value { get; set; }
 
         /// <summary>
-        /// This class has no parameterless constructor, which XmlSerializer requires to create
-        /// items on deserialization.
+        /// XmlSerializer creates items on deserialization through this parameterless constructor.
         /// </summary>
+        private ConfigurationPortationItem()
+        {
+        }
+
         public ConfigurationPortationItem(int id, string value)
         {
             Id = id;

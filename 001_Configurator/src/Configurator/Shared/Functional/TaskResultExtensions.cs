@@ -34,6 +34,22 @@ public static class TaskResultExtensions {
     }
 
     /// <summary>
+    /// Converts the <see cref="Maybe{T}"/> of provided task to <see cref="Result{T}"/>, applying the error text if the value is empty.
+    /// </summary>
+    public static async Task<Result<T>> ToResult<T>(this Task<Maybe<T>> maybeTask, string errorMessage) where T : class
+    {
+        return (await maybeTask).ToResult(errorMessage);
+    }
+
+    /// <summary>
+    /// Asynchronously projects the value of successful <see cref="Task{Result{T}}"/> into a <see cref="Maybe{K}"/>; a failure gives an empty one.
+    /// </summary>
+    public static async Task<Maybe<K>> OnSuccess<T, K>(this Task<Result<T>> taskResult, Func<T, Maybe<K>> func) where K : class
+    {
+        return (await taskResult).OnSuccess(func);
+    }
+
+    /// <summary>
     /// Converts provided <see cref="Task{T}"/> to <see cref="Task{Result{T}}"/>.
     /// <br/>Be thoughtful with this.
     /// <br/> Calling it yourself means that this task can throw an exception resulting in a system-wide crash.
