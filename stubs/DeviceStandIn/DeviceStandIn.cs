@@ -16,6 +16,7 @@ namespace Stubs
         private const int HeaderLength = 12;
         private const int RequestLoginListIds = 1;
         private const int CountOfLoginsInListResponse = 1;
+        private const int MaxParametersPerCommand = 50;
 
         private readonly Dictionary<int, string> _pending = new Dictionary<int, string>();
         private FileStream _master;
@@ -140,7 +141,7 @@ namespace Stubs
                     return Encoding.ASCII.GetBytes("<CFG_READ>" + entries).Concat(new byte[] { 23, 28, 20, 0, 13 }).ToArray();
                 case "cfg_setparam":
                     var taken = 0;
-                    foreach (var entry in parts.Where(x => !Locked && x.Contains(':')))
+                    foreach (var entry in parts.Where(x => !Locked && x.Contains(':')).Take(MaxParametersPerCommand))
                     {
                         var separator = entry.IndexOf(':');
                         _pending[int.Parse(entry.Substring(0, separator))] = entry.Substring(separator + 1);

@@ -1,4 +1,3 @@
-using NORBETRA.Portation.Exceptions;
 using UI.Core.IAP;
 
 namespace UI.Core.DeviceDataExport

@@ -1,4 +1,3 @@
-using NORBETRA.Portation.Exceptions;
 using System.IO;
 using UI.Core.IAP;
 

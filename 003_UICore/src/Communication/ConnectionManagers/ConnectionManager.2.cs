@@ -57,6 +57,27 @@ namespace UI.Core.Communication.ConnectionManagers
             return Result.Ok(responses);
         }
 
+        /// <summary>
+        /// Reads one framed reply to the command, failing unless it carries the expected response
+        /// id.
+        /// </summary>
+        private Task<Result<AdvancedResponse>> AdvancedReadInternal(AdvancedCommand command, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId expectedResponseId, CancellationToken cancellationToken)
+        {
+            return AdvancedReadInternal(command, cancellationToken)
+                .Ensure(x => x.ResponseId == expectedResponseId, $"Expected response {expectedResponseId}");
+        }
+
+        /// <summary>
+        /// Reads one framed reply whose header echoes the protocol and command ids of the command.
+        /// </summary>
+        private Task<Result<AdvancedResponse>> AdvancedReadInternal(AdvancedCommand command, CancellationToken cancellationToken)
+        {
+            return ResultTimeoutExtension
+                .ExecuteWithTimeout(token => Link.ReadAsync(command.ProtocolId, command.CommandId, token), Timeout, "Advanced command timeout", cancellationToken)
+                .ToResult("Failed to read advanced response")
+                .OnSuccess(response => Result.Ok(new AdvancedResponse(response.Bytes)));
+        }
+
         public void UpdateProtocolVersion(Version protocolVersion)
         {
             _commandFactory.UpdateProtocolVersion(protocolVersion);

@@ -28,8 +28,8 @@ namespace UI.Core.Communication.ConnectionManagers
         private const int BlueToothReadRecordsTimeout = 60_000;
         private const int BlueToothGetConfigurationTimeout = 90_000;
 
-        public static ConnectionManager CreateSerial() => new ConnectionManager(Link.SerialPort(), SerialPortReadRecordsTimeout);
-        public static ConnectionManager CreateBlueTooth() => new ConnectionManager(Link.BlueTooth(), SerialPortReadRecordsTimeout);
+        public static ConnectionManager CreateSerial() => new ConnectionManager(SerialPortWrapper.Link.SerialPort(), SerialPortReadRecordsTimeout);
+        public static ConnectionManager CreateBlueTooth() => new ConnectionManager(SerialPortWrapper.Link.BlueTooth(), SerialPortReadRecordsTimeout);
 
         public ILogInListResponseHandler LogInListResponseHandler { get; set; }
 
@@ -85,7 +85,7 @@ namespace UI.Core.Communication.ConnectionManagers
             return Link
                 .WriteAsync(InfoCommand.Default, cancellationToken).OnSuccess(
                     () => ResultTimeoutExtension.ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, null), Timeout, "Info command timed out", cancellationToken).ToResult("Not connected"))
-                .OnSuccess(infoResponse => ParseDeviceInfo(infoResponse).ToResult("Failed to get info"));
+                .OnSuccess(infoResponse => ParseInfoResponse(infoResponse).ToResult("Failed to get info"));
         }
 
         public async Task<Result<DeviceInfo>> GetDeviceInfoFromPort(string target, CancellationToken cancellationToken)
@@ -170,7 +170,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     var assetInfo = await Link
                         .WriteAsync(AssetInfoCommand.Default, cancellationToken).OnSuccess(
                             () => ResultTimeoutExtension.ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, null), Timeout, "Asset info command timed out", cancellationToken).ToResult("Not connected"))
-                        .OnSuccess(infoResponse => ParseAssetInfo(infoResponse).ToResult("Failed to get asset info"));
+                        .OnSuccess(infoResponse => ParseBluenrgInfo(infoResponse).ToResult("Failed to get asset info"));
 
                     deviceInfo.Value.BlueFirmwareVersion = assetInfo.Value;
                 }
@@ -272,7 +272,7 @@ namespace UI.Core.Communication.ConnectionManagers
                         .WriteAsync(ReadConfigurationCommand.Default, cancellationToken).OnSuccess(
                             () => ResultTimeoutExtension
                             .ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, new byte[] { 23, 28, 20, 0, 13 }), timeoutOverride, "Read configuration timeout", cancellationToken).ToResult("Failed to read configuration"))
-                        .OnSuccess(response => ParseConfiguration(response).ToResult("Error while parsing parameters")).ConfigureAwait(false);
+                        .OnSuccess(response => GetResponseValues(response).ToResult("Error while parsing parameters")).ConfigureAwait(false);
 
                     if (result.IsSuccess)
                         return result;
@@ -307,7 +307,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     var result = await Link
                         .WriteAsync(command, cancellationToken).OnSuccess(
                             () => ResultTimeoutExtension.ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Set parameters timeout", cancellationToken).ToResult("Failed to read set parameters"))
-                       .OnSuccess(GetParameterCount)
+                       .OnSuccess(GetSetConfigurationResponse)
                        .OnSuccess(paramCount => Log.Debug($"StoreConfiguration ParamCount expected: {command.ParameterCount}, actual: {paramCount}"))
                        .Ensure(paramCount => paramCount == command.ParameterCount, "SETPARAM_RESULT does not match.").ConfigureAwait(false);
 
@@ -328,7 +328,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 return await Link
                     .WriteAsync(new StoreConfigurationCommand(), cancellationToken).OnSuccess(() =>
                          ResultTimeoutExtension.ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, new byte[] { 13 }), storeConfigurationTimeout, "Store configuration timeout", cancellationToken).ToResult("Failed to store configuration"))
-                    .OnSuccess(response => this.GetStoreConfigurationValue(response))
+                    .OnSuccess(response => GetStoreConfigurationValue(response))
                     .Ensure(value => value == 1, "Save command failed").ConfigureAwait(false);
             }
             finally
@@ -350,7 +350,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 return await Link
                     .WriteAsync(simPinOperation, cancellationToken).OnSuccess(
                         () => ResultTimeoutExtension.ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout", cancellationToken).ToResult("Failed to get sim pin operation response"))
-                    .OnSuccess(simInfo => ParseSimOperationInfo(simInfo))
+                    .OnSuccess(simInfo => GetSimOperationInfo(simInfo))
                     .ToResult("Failed to get response").ConfigureAwait(false);
             }
             finally
