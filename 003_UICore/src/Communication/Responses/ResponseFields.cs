@@ -16,7 +16,7 @@ namespace UI.Core.Communication.Responses
         public static string Value(Response response, string prefix, string end = Constants.Cr)
         {
             var text = response.Text;
-            if (!text.StartsWith(prefix, StringComparison.Ordinal) || !text.EndsWith(end, StringComparison.Ordinal) || text.Length < prefix.Length + end.Length)
+            if (!text.StartsWith(prefix, StringComparison.Ordinal) || !text.EndsWith(end, StringComparison.Ordinal))
                 return null;
 
             return text.Substring(prefix.Length, text.Length - prefix.Length - end.Length);
