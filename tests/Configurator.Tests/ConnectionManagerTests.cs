@@ -194,12 +194,12 @@ namespace Configurator.Tests
         [Fact]
         public void ExportsNameTheirOutputAndLog()
         {
-            var dump = new DumpExport("FMB", "42", "/out");
-            Assert.Equal("/out/FMB_42_Dump", dump.OutputDirectory);
-            Assert.Equal("/out/FMB_42_Dump/FMB_42_Dump.log", dump.LogPath);
-            Assert.Equal("/out/FMB_42_Log/FMB_42_Log.log", new LogExport("FMB", "42", "/out").LogPath);
-            Assert.Equal("/out/FMB_42_Accelerometer.log", new AccelerometerExport("FMB", "42", "/out").LogPath);
-            Assert.Equal("FMB_42_Certificate_Files", new CertificateFilesExport("FMB", "42", "/out").LogPath);
+            var dump = new DumpExport("T1", "42", "/out");
+            Assert.Equal("/out/T1_42_Dump", dump.OutputDirectory);
+            Assert.Equal("/out/T1_42_Dump/T1_42_Dump.log", dump.LogPath);
+            Assert.Equal("/out/T1_42_Log/T1_42_Log.log", new LogExport("T1", "42", "/out").LogPath);
+            Assert.Equal("/out/T1_42_Accelerometer.log", new AccelerometerExport("T1", "42", "/out").LogPath);
+            Assert.Equal("T1_42_Certificate_Files", new CertificateFilesExport("T1", "42", "/out").LogPath);
         }
     }
 }
