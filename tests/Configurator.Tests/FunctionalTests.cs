@@ -33,10 +33,11 @@ namespace Configurator.Tests
                 .OnSuccess(x => Task.FromResult(Result.Fail<int>("later")))
                 .OnSuccess(x => steps.Add("never"))
                 .OnFailure(() => steps.Add("failure"))
+                .OnFailure(error => steps.Add("error " + error))
                 .OnBoth(() => steps.Add("both"));
             Assert.True(failed.IsFailure);
             Assert.Equal("too small", failed.Error);
-            Assert.Equal(new[] { "ok 20", "both", "failure", "both" }, steps);
+            Assert.Equal(new[] { "ok 20", "both", "failure", "error too small", "both" }, steps);
         }
 
         [Fact]

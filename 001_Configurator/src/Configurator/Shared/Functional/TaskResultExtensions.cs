@@ -573,14 +573,13 @@ public static class TaskResultExtensions {
     }
 
     /// <summary>
-    /// Performs the action on the failed <see cref="Task{Result{T}}"/>.
+    /// Performs the action with the error of the failed <see cref="Task{Result{T}}"/>.
     /// </summary>
-    public static async Task<Result<T>> OnFailure<T>(this Task<Result<T>> taskResult, Action<T> action)
+    public static async Task<Result<T>> OnFailure<T>(this Task<Result<T>> taskResult, Action<string> action)
     {
         var result = await taskResult;
         if (result.IsFailure) {
-            // result.Value is read from a failed result here.
-            action(result.Value);
+            action(result.Error);
         }
 
         return result;
