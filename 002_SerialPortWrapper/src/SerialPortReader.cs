@@ -20,7 +20,7 @@ namespace SerialPortWrapper
 
         /// <summary>
         /// Reads until the reply ends with expectedEnd, or, with no end marker, until a 200 ms
-        /// pause after at least one byte. Returns null only when the token is cancelled.
+        /// pause after at least one byte. Returns null when the token is cancelled or a read fails.
         /// </summary>
         public async Task<Maybe<Response>> ReadAsync(
             SerialPort serialPort,
@@ -30,6 +30,7 @@ namespace SerialPortWrapper
             var bytesCount = 0;
             var stream = serialPort.BaseStream;
             var port = serialPort.PortName;
+            using var pendingRead = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
             // read to end of stream
             while (!cancellationToken.IsCancellationRequested)
@@ -37,9 +38,9 @@ namespace SerialPortWrapper
                 try
                 {
                     // The delay is the pause detector; when it wins the race, the pending read is
-                    // still awaited below, so no bytes are lost.
+                    // awaited below, or cancelled when the pause ends the read, so no bytes are lost.
                     var waitTask = Task.Delay(200, cancellationToken);
-                    var resultTask = stream.ReadAsync(_readBuffer, bytesCount, _readBuffer.Length - bytesCount, cancellationToken);
+                    var resultTask = stream.ReadAsync(_readBuffer, bytesCount, _readBuffer.Length - bytesCount, pendingRead.Token);
                     await Task.WhenAny(resultTask, waitTask).ConfigureAwait(false);
                     if (waitTask.IsCompleted)
                     {
@@ -52,7 +53,11 @@ namespace SerialPortWrapper
                             // A pause before any byte has arrived does not end the read, so a slow
                             // device still gets its reply in.
                             if (bytesCount != 0)
+                            {
+                                pendingRead.Cancel();
+                                bytesCount += await resultTask.ContinueWith(x => x.IsCompletedSuccessfully ? x.Result : 0).ConfigureAwait(false);
                                 break;
+                            }
                         }
                     }
                     // Each read starts at bytesCount, so the buffer fills in order; a full buffer
@@ -61,9 +66,9 @@ namespace SerialPortWrapper
                 }
                 catch (Exception ex)
                 {
-                    // Read errors are logged and the loop goes on; only cancellation or a match
-                    // ends it.
+                    // A read error, or cancellation, ends the read without a reply.
                     Log.Error($"({port}) Error while reading: {ex}");
+                    return null;
                 }
 
                 // Only the last bytes are compared, e.g. with 10 bytes read and a 2-byte marker,

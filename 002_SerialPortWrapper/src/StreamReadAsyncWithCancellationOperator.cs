@@ -65,6 +65,8 @@ namespace SerialPortWrapper
                 {
                     _completion.TrySetException(e);
                 }
+
+                _registration.Dispose();
             }
         }
     }

@@ -66,6 +66,8 @@ namespace SerialPortWrapper
                 {
                     _completion.TrySetException(e);
                 }
+
+                _registration.Dispose();
             }
         }
     }

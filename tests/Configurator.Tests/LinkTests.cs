@@ -41,9 +41,12 @@ namespace Configurator.Tests
             var connect = await _link.ReadAsync(Soon, Encoding.ASCII.GetBytes("<CFG_CONNECT>\r"));
             await _link.WriteAsync(new TextCommand("cfg_info"), Soon);
             var info = await _link.ReadAsync(Soon, null);
+            await _link.WriteAsync(new TextCommand("cfg_info"), Soon);
+            var again = await _link.ReadAsync(Soon, null);
 
             Assert.Equal("<CFG_CONNECT>\r", connect.Value.Text);
             Assert.Equal("<CFG_INFO>FEATURES:A,B\r", info.Value.Text);
+            Assert.Equal(info.Value.Text, again.Value?.Text);
         }
 
         [Fact]
