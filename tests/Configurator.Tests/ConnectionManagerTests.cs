@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using SerialPortWrapper;
 using Stubs;
 using Teltonika.Firmware;
 using UI.Core.Communication.Commands;
@@ -111,6 +113,7 @@ namespace Configurator.Tests
             var locked = await manager.StoreConfiguration(new Dictionary<int, object> { [1] = "new" }, new DefaultDeviceFeatures(), None);
             Assert.Equal("SETPARAM_RESULT does not match.", locked.Error);
             Assert.Equal("1:2", Text((await manager.ReadConfiguration(None)).Value.Take(1)));
+            Assert.True(ConnectionManager.GetSetConfigurationResponse(new Response(Encoding.ASCII.GetBytes("<ERROR>\r"))).IsFailure);
         }
 
         [Fact]
@@ -172,7 +175,7 @@ namespace Configurator.Tests
             var manager = await Connected(new DeviceStandIn { TransparentMode = true });
 
             Assert.True((await manager.ExitBlueNrgTranspMode(None)).IsSuccess);
-            Assert.True((await manager.ExitBlueNrgTranspMode(None)).IsFailure);
+            Assert.Equal("Failed to exit transparent mode", (await manager.ExitBlueNrgTranspMode(None)).Error);
         }
 
         [Fact]

@@ -114,7 +114,12 @@ namespace UI.Core.Communication.ConnectionManagers
             }
 
             var command = commandResult.Value;
-            await Link.WriteAsync(command, cancellationToken);
+            var writeResult = await Link.WriteAsync(command, cancellationToken);
+            if (writeResult.IsFailure)
+            {
+                return Result.Fail<ICollection<ulong>>(writeResult.Error);
+            }
+
             // The reply must carry the CountOfLoginsInListResponse id; the handler turns it into
             // the list of IDs.
             var responseResult = await AdvancedReadInternal(command, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.CountOfLoginsInListResponse, cancellationToken);
@@ -161,14 +166,15 @@ namespace UI.Core.Communication.ConnectionManagers
         
         /// <summary>
         /// Takes the first value returned by the set-parameters reply and parses its text as an
-        /// int. int.Parse throws on non-numeric text and uses the current culture.
+        /// int in the current culture. A missing value or non-numeric text gives a failure.
         /// </summary>
         internal static Result<int> GetSetConfigurationResponse(Response response)
         {
             return response
                 .ToResult()
                 .OnSuccess(SetParametersResponse.GetResponseValues)
-                .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
+                .OnSuccess(responsevalues => responsevalues.FirstOrDefault()?.Value)
+                .Ensure(value => int.TryParse(value?.ToString(), out _), "No response")
                 .OnSuccess(value => int.Parse(value.ToString()));
         }
 
@@ -242,9 +248,8 @@ namespace UI.Core.Communication.ConnectionManagers
                 }
 
                 // After three failed attempts the error of the last attempt is returned. If that
-                // attempt read a reply that lacked the expected text, the result is a success and
-                // its Error is read as it stands.
-                return Result.Fail(response.Error);
+                // attempt read a reply that lacked the expected text, it has no error of its own.
+                return Result.Fail(response.IsSuccess ? "Failed to exit transparent mode" : response.Error);
             }
             finally
             {

@@ -172,7 +172,8 @@ namespace UI.Core.Communication.ConnectionManagers
                             () => ResultTimeoutExtension.ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, null), Timeout, "Asset info command timed out", cancellationToken).ToResult("Not connected"))
                         .OnSuccess(infoResponse => ParseBluenrgInfo(infoResponse).ToResult("Failed to get asset info"));
 
-                    deviceInfo.Value.BlueFirmwareVersion = assetInfo.Value;
+                    if (assetInfo.IsSuccess)
+                        deviceInfo.Value.BlueFirmwareVersion = assetInfo.Value;
                 }
             }
 
@@ -432,10 +433,10 @@ namespace UI.Core.Communication.ConnectionManagers
                             () => Link.WriteAsync(DisableLogCommand.Default, cancellationToken)).OnSuccess(
                             () => ResultTimeoutExtension.ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, null), Timeout, "Log disable timeout", cancellationToken).ToResult("Not connected")).ConfigureAwait(false);
 
-                    // A failure here returns before the status query. The link is not closed on
-                    // this path.
+                    // A failure here closes the link and returns before the status query.
                     if (openResult.IsFailure)
                     {
+                        Link.Close();
                         return Result.Fail<KeywordInfo>("Failed to disable log");
                     }
                 }
