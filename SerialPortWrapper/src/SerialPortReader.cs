@@ -194,19 +194,16 @@ namespace SerialPortWrapper
             byte[] buffer, int offset, int count,
             CancellationToken cancellationToken)
         {
-            var num = 0;
+            var bytesRead = 0;
 
-            while (!cancellationToken.IsCancellationRequested && num < count)
+            while (!cancellationToken.IsCancellationRequested && bytesRead < count)
             {
-                var originalNum = num;
-                var delta = await stream
-                    .ReadAsyncWithCancellation(buffer, offset + num, count - num, cancellationToken)
+                bytesRead += await stream
+                    .ReadAsyncWithCancellation(buffer, offset + bytesRead, count - bytesRead, cancellationToken)
                     .ConfigureAwait(false);
-
-                num = originalNum + delta;
             }
 
-            return num;
+            return bytesRead;
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace SerialPortWrapper
             private readonly TaskCompletionSource<int> _completion;
             private CancellationTokenRegistration _registration;
 
-            public State(System.IO.Stream stream, CancellationToken cancellationToken)
+            public State(Stream stream, CancellationToken cancellationToken)
             {
                 _stream = stream;
                 _completion = new TaskCompletionSource<int>();

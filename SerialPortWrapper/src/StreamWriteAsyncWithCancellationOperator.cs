@@ -33,7 +33,7 @@ namespace SerialPortWrapper
             private readonly TaskCompletionSource<byte> _completion;
             private CancellationTokenRegistration _registration;
 
-            public State(System.IO.Stream stream, CancellationToken cancellationToken)
+            public State(Stream stream, CancellationToken cancellationToken)
             {
                 _stream = stream;
                 _completion = new TaskCompletionSource<byte>();

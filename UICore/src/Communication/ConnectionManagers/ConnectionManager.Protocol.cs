@@ -128,8 +128,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 return Result.Fail<ICollection<ulong>>("Error creating RequestLoginListIds command.");
             }
 
-            var response = responseResult.Value;
-            return LogInListResponseHandler.HandleResponse(response);
+            return LogInListResponseHandler.HandleResponse(responseResult.Value);
         }
         
         internal static Maybe<DeviceInfo> ParseInfoResponse(Response response)
@@ -150,7 +149,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             return response
                 .ToResult()
-                .OnSuccess(responseDefault => BluetoothControlResponse.GetResponseValues(responseDefault));
+                .OnSuccess(BluetoothControlResponse.GetResponseValues);
         }
 
         /// <summary>
@@ -160,7 +159,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             return response
                 .ToResult()
-                .Ensure(responseDefault => responseDefault != null, "Corrupted response")
+                .Ensure(x => x != null, "Corrupted response")
                 .OnSuccess(ReadConfigurationResponse.GetResponseValues);
         }
         
@@ -173,7 +172,7 @@ namespace UI.Core.Communication.ConnectionManagers
             return response
                 .ToResult()
                 .OnSuccess(SetParametersResponse.GetResponseValues)
-                .OnSuccess(responsevalues => responsevalues.FirstOrDefault()?.Value)
+                .OnSuccess(responseValues => responseValues.FirstOrDefault()?.Value)
                 .Ensure(value => int.TryParse(value?.ToString(), out _), "No response")
                 .OnSuccess(value => int.Parse(value.ToString()));
         }
@@ -182,14 +181,14 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             return response
                 .ToResult()
-                .OnSuccess(responseDefault => KeywordResponse.GetResponseValues(responseDefault));
+                .OnSuccess(KeywordResponse.GetResponseValues);
         }
 
         internal static Maybe<SimOperationInfo> GetSimOperationInfo(Response response)
         {
             return response
                 .ToResult()
-                .OnSuccess(responseDefault => SimOperationResponse.GetResponseValues(responseDefault));
+                .OnSuccess(SimOperationResponse.GetResponseValues);
         }
 
         /// <summary>

@@ -165,7 +165,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
                 // Only devices with the Bluetooth hardware feature are asked for asset info, which
                 // fills BlueFirmwareVersion.
-                if (deviceInfo.Value.FwHwFeatures.HasFeature(Conventions.DeviceParameterGroups.HwBluetoothLine))
+                if (deviceInfo.Value.FwHwFeatures.HasFeature(DeviceParameterGroups.HwBluetoothLine))
                 {
                     var assetInfo = await Link
                         .WriteAsync(AssetInfoCommand.Default, cancellationToken).OnSuccess(

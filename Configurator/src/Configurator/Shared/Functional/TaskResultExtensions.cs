@@ -69,11 +69,10 @@ public static class TaskResultExtensions {
     /// <param name="fn">Function to be applied to the <see cref="Task{TSource}"/>.</param>
     public static async Task<TResult> MapAsync<TSource, TResult>(this Task<TSource> @this, Func<TSource, Task<TResult>> fn)
     {
-        var func = fn;
         var result = await @this;
         // The source task is awaited before fn runs, so fn never starts while the source is still
         // pending.
-        return await func(result);
+        return await fn(result);
     }
 
     /// <summary>
@@ -95,9 +94,8 @@ public static class TaskResultExtensions {
     /// <param name="fn">Function to be applied to the <see cref="Task{TSource}"/>.</param>
     public static async Task<TResult> MapAsync<TSource, TResult>(this Task<TSource> @this, Func<TSource, TResult> fn)
     {
-        var func = fn;
         var result = await @this;
-        return func(result);
+        return fn(result);
     }
 
     /// <summary>
